@@ -35,9 +35,7 @@ namespace Subassembly
                 needToRecompileProxy = true;
             else
             {
-                // When the library exists but the template is missing, this returns before
-                // InitializeMethods. The method fields then stay null, and every call below throws
-                // NullReferenceException.
+                // When the library exists but the template is missing, the existing library is loaded.
                 if (File.Exists(proxyDllTemplatePath))
                 {
                     DateTime proxyDllTime = File.GetLastWriteTime(proxyDllPath);
@@ -47,11 +45,6 @@ namespace Subassembly
                     // timestamps keep the existing library.
                     if (proxyDllTime < proxyDllTemplateTime)
                         needToRecompileProxy = true;
-                }
-                else
-                {
-                    // Don't bother in this case.
-                    return;
                 }
             }
 
@@ -114,7 +107,7 @@ namespace Subassembly
                 System.CodeDom.Compiler.CompilerResults results = provider.CompileAssemblyFromSource(param, new string[] { sourceCodes });
                 if (results.Errors.HasErrors)
                 {
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(results.Errors)));
                 }
             }
         }
