@@ -75,7 +75,7 @@ namespace Subassembly
 
         static void InitializeMethods(string dllFile)
         {
-            // Any failure is swallowed here, so the fields may be left null or only partly set.
+            // Any failure is rethrown with its cause, and the static constructor fails with it.
             try
             {
                 Assembly subassemblyDynamicAssembly = Assembly.LoadFrom(dllFile);
@@ -90,8 +90,9 @@ namespace Subassembly
                 // Created last, so the instance is null whenever an earlier lookup failed.
                 _subassemblyProxy = Activator.CreateInstance(subassemblyType);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new ApplicationException("Failed to load the proxy library " + dllFile, e);
             }
         }
 
